@@ -5,6 +5,7 @@ using Installer.InstallerUtil.Cmd;
 
 using Microsoft.Win32;
 
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -183,7 +184,26 @@ namespace CompareExtensions
                 // counts as newer.
                 displayVersionIsGreater = IsGreaterOrEqual(displayVersion, currVersion);
 
+                // Two dotted versions compare part by part instead, so 2.10 is newer than 2.9.
+                Version installedVersion, givenVersion;
+                if (TryParseVersion(DisplayVersion, out installedVersion) && TryParseVersion(currentDisplayVersion, out givenVersion))
+                {
+                    displayVersionIsGreater = (installedVersion >= givenVersion);
+                }
+
                 return displayVersionIsGreater;
+            }
+
+            /// <summary>
+            /// Parses a dotted version such as "2.10.1", reading a part that is left out as 0, so "2.1" equals "2.1.0".
+            /// </summary>
+            private bool TryParseVersion(string versionString, out Version version)
+            {
+                Version parsedVersion;
+                bool isVersion = Version.TryParse(versionString, out parsedVersion);
+
+                version = (isVersion ? new Version(parsedVersion.Major, parsedVersion.Minor, Math.Max(parsedVersion.Build, 0), Math.Max(parsedVersion.Revision, 0)) : null);
+                return isVersion;
             }
 
             private bool isPriorInstallComplete(string UninstRegPath)
@@ -241,7 +261,7 @@ namespace CompareExtensions
                 {
                     if (!string.IsNullOrEmpty(valueToCast))
                     {
-                        returnValue = Convert.ToDouble(RemoveInvalidDotsFromString(valueToCast));
+                        returnValue = Convert.ToDouble(RemoveInvalidDotsFromString(valueToCast), CultureInfo.InvariantCulture);
                     }
                     else
                     {

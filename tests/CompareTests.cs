@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 
 using Microsoft.Win32;
@@ -55,6 +56,18 @@ namespace CompareExtensions.Tests
             Assert.False(compare.IsValueGreaterAsDoubles("9.5", "9.5"));
             Assert.True(compare.IsValueGreatherOrEqualAsDoubles("9.5", "9.5"));
             Assert.False(compare.IsValueGreatherOrEqualAsDoubles("9", "9.5"));
+
+            // The dot stays the decimal point where the culture uses a comma.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.True(compare.IsValueGreaterAsDoubles("10", "9.5"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -65,7 +78,9 @@ namespace CompareExtensions.Tests
 
             Assert.True(compare.CheckForNewerDisplayVersion(productName, "2.1.3"));
             Assert.True(compare.CheckForNewerDisplayVersion(productName, "2.1"));
+            Assert.True(compare.CheckForNewerDisplayVersion(productName, "2.1.3.0"));
             Assert.False(compare.CheckForNewerDisplayVersion(productName, "2.2"));
+            Assert.False(compare.CheckForNewerDisplayVersion(productName, "2.1.10"));
         }
 
         [Fact]
