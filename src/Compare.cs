@@ -214,7 +214,7 @@ namespace CompareExtensions
                 // If TryParse fails, completed is 0, so a missing or non-numeric value means not
                 // complete.
                 int completed; int.TryParse(CompletedValue, out completed);
-                isPriorInstallComplete = (completed == 1 ? true : false);
+                isPriorInstallComplete = (completed == 1);
 
                 return isPriorInstallComplete;
             }
